@@ -47,6 +47,30 @@ public class SquadManagerTests
 	}
 
 	[Fact]
+	public void SquadlessMemberInRangeOfTwoSquadsJoinsTheFirstOnly() {
+		SquadManager manager = NewManager();
+		SquadMember a = AddMember(manager, 0f), b = AddMember(manager, 20f), c = AddMember(manager, 10f);
+		manager.Remove(c);
+		manager.Tick();
+		Assert.Single(manager.Squads, squad => squad.Members.Contains(c));
+		Assert.Same(a.Squad, c.Squad);
+		Assert.DoesNotContain(c, manager.SquadlessMembers);
+	}
+
+	[Fact]
+	public void MergedMembersBelongToTheSquadTheyJoined() {
+		SquadManager manager = NewManager();
+		SquadMember a = AddMember(manager, 0f), b = AddMember(manager, 10f), c = AddMember(manager, 30f);
+		c.transform.position = new Vector3(5f, 0f, 0f);
+		manager.Tick();
+		manager.Tick();
+		Squad merged = Assert.Single(manager.Squads);
+		Assert.Same(merged, c.Squad);
+		manager.Remove(c);
+		Assert.DoesNotContain(c, merged.Members);
+	}
+
+	[Fact]
 	public void ClosestSquadIsFoundBySquaredDistance() {
 		SquadManager manager = NewManager();
 		Assert.Null(manager.GetSquadClosestToPoint(Vector3.zero, out float none));

@@ -135,6 +135,7 @@ namespace Rust.Ai
 							}
 
 							squad.Members.Add(member);
+							member.Squad = squad;
 						}
 						squad2.Members.Clear();
 
@@ -190,8 +191,7 @@ namespace Rust.Ai
 						continue;
 					}
 
-					// There is no break after EnterSquad, so a member within range of several
-					// squads is added to each of them, and member.Squad ends up as the last one.
+					// A member within range of several squads joins the first of them only.
 					foreach (Squad squad in Squads) {
 						if (Vector3.Distance(squad.Position, member.transform.position) <= squad_radius) {
 							EnterSquad(squad, member);
@@ -202,6 +202,7 @@ namespace Rust.Ai
 								assignedMembers = Pool.GetList<SquadMember>();
 							}
 							assignedMembers.Add(member);
+							break;
 						}
 					}
 				}
