@@ -32,11 +32,17 @@ public class SquadManagerTests
 		Assert.Equal(new[] { a, b, c }, a.Squad.Members);
 		Assert.True(manager.IsTicking);
 
+		BasePlayer near = new GameObject("Near").AddComponent<BasePlayer>(), away = new GameObject("Away").AddComponent<BasePlayer>();
+		near.transform.position = new Vector3(10f, 0f, 0f);
+		away.transform.position = new Vector3(20f, 0f, 0f);
+		BasePlayer.activePlayerList.AddRange(new[] { near, away });
 		b.transform.position = new Vector3(-30f, 0f, 0f);
 		Engine.Frame(1f);
+		BasePlayer.activePlayerList.Clear();
 		Assert.Null(b.Squad);
 		Assert.Contains(b, manager.SquadlessMembers);
 		Assert.Equal(new[] { a, c }, a.Squad.Members);
+		Assert.Equal(new[] { near }, a.Squad.NearbyEnemies);
 
 		manager.Remove(a);
 		manager.Remove(c);

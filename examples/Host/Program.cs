@@ -7,8 +7,10 @@ static class Program
 {
 	static void Main() {
 		Vector3 aim = new Vector3(0f, 0f, 1f);
-		Debug.Log("Aim cone 4, inside: " + AimConeUtil.GetModifiedAimConeDirection(4f, aim));
-		Debug.Log("Aim cone 4, on the rim: " + AimConeUtil.GetModifiedAimConeDirection(4f, aim, false));
+		for (int i = 0; i < 2; i++) {
+			Debug.Log("Aim cone 4, inside: " + AimConeUtil.GetModifiedAimConeDirection(4f, aim));
+			Debug.Log("Aim cone 4, on the rim: " + AimConeUtil.GetModifiedAimConeDirection(4f, aim, false));
+		}
 		Debug.Log("Aim cone 4 rotation: " + AimConeUtil.GetAimConeQuat(4f));
 
 		GameObject camera = new GameObject("Camera");
