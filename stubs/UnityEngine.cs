@@ -125,9 +125,8 @@ namespace UnityEngine
 			}
 			foreach (string message in new[] { "OnPreRender", "OnGUI" }) {
 				foreach (GameObject go in objects.ToArray()) {
-					if (!go.activeSelf) continue;
 					foreach (Component c in go.components.ToArray()) {
-						if (c is Behaviour b && b.enabled) Send(c, message);
+						if (c is Behaviour b && b.isActiveAndEnabled) Send(c, message);
 					}
 				}
 			}
@@ -172,7 +171,7 @@ namespace UnityEngine
 		public T AddComponent<T>() where T : Component, new() {
 			T component = new T { gameObject = this };
 			components.Add(component);
-			if (activeSelf && component is Behaviour b && b.enabled) Engine.Send(component, "OnEnable");
+			if (component is Behaviour b && b.isActiveAndEnabled) Engine.Send(component, "OnEnable");
 			return component;
 		}
 
@@ -181,7 +180,7 @@ namespace UnityEngine
 			activeSelf = value;
 			if (!value || wasActive) return;
 			foreach (Component c in components.ToArray()) {
-				if (c is Behaviour b && b.enabled) Engine.Send(c, "OnEnable");
+				if (c is Behaviour b && b.isActiveAndEnabled) Engine.Send(c, "OnEnable");
 			}
 		}
 	}
@@ -223,9 +222,10 @@ namespace UnityEngine
 			set {
 				bool wasEnabled = isEnabled;
 				isEnabled = value;
-				if (value && !wasEnabled && gameObject.activeSelf) Engine.Send(this, "OnEnable");
+				if (!wasEnabled && isActiveAndEnabled) Engine.Send(this, "OnEnable");
 			}
 		}
+		public bool isActiveAndEnabled => isEnabled && gameObject.activeSelf;
 	}
 
 	public class MonoBehaviour : Behaviour {
