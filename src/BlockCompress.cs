@@ -61,6 +61,24 @@ public class BlockCompress : MonoBehaviour
         nativeDestTex2Request = new GPU.CreateTextureRequest(width, height, 0, TextureFormat.DXT5, false);
     }
 
+    void OnDisable()
+    {
+        // OnEnable makes all of these again, so what it made is released here, with a native
+        // texture whose request completed but was not read yet.
+        if (nativeDestTex2Request != null && nativeDestTex2Request.Succeeded)
+        {
+            destTex2 = nativeDestTex2Request.Texture;
+        }
+        foreach (Object o in new Object[] { blockCompressMat, sourceTex, sourceTex2, destTex, destTex2 })
+        {
+            if (o != null)
+            {
+                DestroyImmediate(o);
+            }
+        }
+        destTex2 = null;
+    }
+
     void OnPreRender()
     {
         if(sourceTex != null && destTex != null)

@@ -153,8 +153,15 @@ namespace UnityEngine
 	}
 
 	public class Object {
+		internal static readonly List<Object> live = new List<Object>();
 		public string name;
 		public HideFlags hideFlags;
+		public Object() { live.Add(this); }
+		public static void DestroyImmediate(Object obj) => live.Remove(obj);
+	}
+
+	public static class Resources {
+		public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.live.FindAll(o => o is T).ConvertAll(o => (T)o).ToArray();
 	}
 
 	public class GameObject : Object {
@@ -176,11 +183,10 @@ namespace UnityEngine
 		}
 
 		public void SetActive(bool value) {
-			bool wasActive = activeSelf;
+			if (value == activeSelf) return;
 			activeSelf = value;
-			if (!value || wasActive) return;
 			foreach (Component c in components.ToArray()) {
-				if (c is Behaviour b && b.isActiveAndEnabled) Engine.Send(c, "OnEnable");
+				if (c is Behaviour b && b.enabled) Engine.Send(c, value ? "OnEnable" : "OnDisable");
 			}
 		}
 	}
@@ -220,9 +226,9 @@ namespace UnityEngine
 		public bool enabled {
 			get => isEnabled;
 			set {
-				bool wasEnabled = isEnabled;
+				bool wasActiveAndEnabled = isActiveAndEnabled;
 				isEnabled = value;
-				if (!wasEnabled && isActiveAndEnabled) Engine.Send(this, "OnEnable");
+				if (wasActiveAndEnabled != isActiveAndEnabled) Engine.Send(this, wasActiveAndEnabled ? "OnDisable" : "OnEnable");
 			}
 		}
 		public bool isActiveAndEnabled => isEnabled && gameObject.activeSelf;
