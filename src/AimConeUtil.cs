@@ -9,10 +9,9 @@ public class AimConeUtil
 	/// the rim of the cone.
 	/// </summary>
 	public static Vector3 GetModifiedAimConeDirection(float aimCone, Vector3 inputVec, bool anywhereInside = true) {
-		Quaternion quaternion = Quaternion.LookRotation(inputVec);
-		Vector2 zero = (!anywhereInside) ? Random.insideUnitCircle.normalized : Random.insideUnitCircle;
-		Quaternion quaternion2 = quaternion * Quaternion.Euler(zero.x * aimCone * 0.5f, zero.y * aimCone * 0.5f, 0f);
-		return quaternion2 * Vector3.forward;
+		Quaternion lookRotation = Quaternion.LookRotation(inputVec);
+		Vector2 offset = anywhereInside ? Random.insideUnitCircle : Random.insideUnitCircle.normalized;
+		return lookRotation * Quaternion.Euler(offset.x * aimCone * 0.5f, offset.y * aimCone * 0.5f, 0f) * Vector3.forward;
 	}
 
 	public static Quaternion GetAimConeQuat(float aimCone) {
