@@ -246,7 +246,7 @@ namespace Rust.Ai
 				// The first Tick runs immediately and then repeats every squad_tick_rate seconds
 				// with 0.1 s of random jitter. IsTicking keeps the repeat from being scheduled
 				// twice.
-				InvokeRandomized(new Action(Tick), 0.0f, squad_tick_rate, 0.1f);
+				InvokeRandomized(Tick, 0.0f, squad_tick_rate, 0.1f);
 			}
 		}
 
@@ -299,7 +299,7 @@ namespace Rust.Ai
 			if (Squads.Count == 0 && IsTicking) {
 				IsTicking = false;
 
-				CancelInvoke(new Action(Tick));
+				CancelInvoke(Tick);
 			}
 		}
 
@@ -477,8 +477,8 @@ namespace Rust.Ai
 			float sqrMaxRange = maxRange * maxRange;
 
 			foreach (PathInterestNode pathInterestNode in patrolPoints) {
-				float sqrt = (pathInterestNode.transform.position - from).sqrMagnitude;
-				if (sqrt >= sqrMinRange && sqrt <= sqrMaxRange) {
+				float sqrDistance = (pathInterestNode.transform.position - from).sqrMagnitude;
+				if (sqrDistance >= sqrMinRange && sqrDistance <= sqrMaxRange) {
 					return pathInterestNode;
 				}
 			}
@@ -506,8 +506,8 @@ namespace Rust.Ai
 			// null even when a point is in range.
 			while (iters < 20) {
 				PathInterestNode pathInterestNode = patrolPoints[Random.Range(0, patrolPoints.Count)];
-				float sqrt = (pathInterestNode.transform.position - from).sqrMagnitude;
-				if (sqrt >= sqrMinRange && sqrt <= sqrMaxRange) {
+				float sqrDistance = (pathInterestNode.transform.position - from).sqrMagnitude;
+				if (sqrDistance >= sqrMinRange && sqrDistance <= sqrMaxRange) {
 					return pathInterestNode;
 				}
 				
